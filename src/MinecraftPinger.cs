@@ -184,8 +184,8 @@ namespace MCServerStatus
 
             writer.Write(GetVarInt(4));
             writer.Write(GetString(Address));
-            // BinaryWriter writes the port little-endian, while the protocol sends it big-endian.
-            writer.Write(Port);
+            // The protocol sends the port big-endian, high byte first.
+            writer.Write(new[] { (byte)(Port >> 8), (byte)Port });
 
             // Next state 1 asks for status rather than login.
             writer.Write(GetVarInt(1));

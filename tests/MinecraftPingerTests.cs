@@ -19,7 +19,7 @@ namespace Tests
                 IMinecraftPinger pinger = new MinecraftPinger("127.0.0.1", 25565);
                 var serving = server.ServeOneAsync();
                 var status = await pinger.PingAsync();
-                await serving;
+                Assert.Equal(25565, (await serving).Port);
 
                 Assert.Equal("Hello", status.Description.Text);
                 Assert.Equal("1.8.9", status.Version.Name);
