@@ -102,10 +102,10 @@ namespace MCServerStatus
         {
             var list = new List<byte>();
 
-            // The prefix is the character count, which equals the byte count only for ASCII text.
-            list.AddRange(GetVarInt(content.Length));
+            var bytes = Encoding.UTF8.GetBytes(content);
+            list.AddRange(GetVarInt(bytes.Length));
 
-            list.AddRange(Encoding.UTF8.GetBytes(content));
+            list.AddRange(bytes);
 
             return list.ToArray();
         }
@@ -120,33 +120,34 @@ namespace MCServerStatus
                 if (!tcpclient.Connected)
                     return null;
 
-                Handshake(tcpclient);
-
-                var networkStream = tcpclient.GetStream();
-                var outwriter = new BinaryWriter(networkStream);
-                var inreader = new BinaryReader(networkStream);
-
-                // Writes the bytes 0x01 0x00 little-endian: packet length 1, then packet id 0, the
-                // status request.
-                outwriter.Write((short)1);
-                outwriter.Flush();
-
-                // Skips the response packet length and packet id to reach the JSON string length.
-                ReadVarInt(inreader);
-                ReadVarInt(inreader);
-
-                var length = ReadVarInt(inreader);
-                // A negative length means the VarInt was malformed; a five-byte overflow instead
-                // reads as 0.
-                if (length < 0)
-                    return null;
-
-                var body = ReadBody(inreader, length);
-                var json = Encoding.UTF8.GetString(body);
-
                 try
                 {
-                    // Unreadable or malformed JSON yields null rather than an exception.
+                    Handshake(tcpclient);
+
+                    var networkStream = tcpclient.GetStream();
+                    var outwriter = new BinaryWriter(networkStream);
+                    var inreader = new BinaryReader(networkStream);
+
+                    // Writes the bytes 0x01 0x00 little-endian: packet length 1, then packet id 0, the
+                    // status request.
+                    outwriter.Write((short)1);
+                    outwriter.Flush();
+
+                    // Skips the response packet length and packet id to reach the JSON string length.
+                    ReadVarInt(inreader);
+                    ReadVarInt(inreader);
+
+                    var length = ReadVarInt(inreader);
+                    // A negative length means the VarInt was malformed; a five-byte overflow instead
+                    // reads as 0.
+                    if (length < 0)
+                        return null;
+
+                    var body = ReadBody(inreader, length);
+                    var json = Encoding.UTF8.GetString(body);
+
+                    // A connection that closes before the whole reply, or unreadable or malformed
+                    // JSON, yields null rather than an exception.
                     return JsonConvert.DeserializeObject<Status>(json);
                 }
                 catch (Exception)
