@@ -79,22 +79,22 @@ namespace MCServerStatus
         /// Encodes a VarInt, low 7 bits first, setting the high bit on every byte but the last; 300
         /// becomes 0xAC 0x02.
         /// </summary>
-        private static byte[] GetVarInt(int paramInt)
+        private static byte[] GetVarInt(int value)
         {
             var list = new List<byte>();
 
             while (true)
             {
-                if ((paramInt & ~127) == 0)
+                if ((value & ~127) == 0)
                 {
-                    list.Add((byte) paramInt);
+                    list.Add((byte) value);
                     return list.ToArray();
                 }
 
-                list.Add((byte) (paramInt & 127 | 128));
+                list.Add((byte) (value & 127 | 128));
                 // Arithmetic shift keeps negative values negative, so a negative argument never
                 // reaches the exit branch.
-                paramInt >>= 7;
+                value >>= 7;
             }
         }
 
