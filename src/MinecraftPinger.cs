@@ -179,8 +179,8 @@ namespace MCServerStatus
 
         private void Handshake(TcpClient tcpclient)
         {
-            var vals = new MemoryStream();
-            var writer = new BinaryWriter(vals);
+            var packet = new MemoryStream();
+            var writer = new BinaryWriter(packet);
             writer.Write((byte)0);
 
             writer.Write(GetVarInt(4));
@@ -192,13 +192,13 @@ namespace MCServerStatus
             writer.Write(GetVarInt(1));
 
             writer.Flush();
-            vals.TryGetBuffer(out var buffer);
+            packet.TryGetBuffer(out var buffer);
 
             var outwriter = new BinaryWriter(tcpclient.GetStream());
             // The packet is prefixed with its own length as a VarInt.
-            outwriter.Write(GetVarInt((int)vals.Length));
+            outwriter.Write(GetVarInt((int)packet.Length));
 
-            outwriter.Write(buffer.ToArray(), 0, (int)vals.Length);
+            outwriter.Write(buffer.ToArray(), 0, (int)packet.Length);
             outwriter.Flush();
         }
     }
